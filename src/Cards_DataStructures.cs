@@ -30,3 +30,26 @@ public class Suit
     public Sprite image = new Sprite();
     public Color color = Color.white;
 }
+
+public enum GameEvent
+{
+    None = 0,
+    PullCard,
+    Fail,
+    Take,
+    SpecialCard,
+    PassTurn,
+    Win,
+    Lose,
+    GameOver,
+    Restart
+}
+
+/// <summary>
+/// No type is 0, because a special card's suit is its type negated.
+/// </summary>
+public enum SpecialCardType
+{
+    StealCard = 1,
+    StealToPool = 2
+}

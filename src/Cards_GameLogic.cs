@@ -52,6 +52,10 @@ public class Cards_GameLogic : MonoBehaviour
 
     public virtual IEnumerator Start()
     {
+        this.specialCard = new SpecialCard(this);
+        if (this.enemyAI) this.enemyAI.Init(this);
+        LoadScore();
+
         for (int i = 0; i < this.deckCards.Count; i++)
         {
             this.deckCards[i].@object.localPosition = Vector3.zero;
@@ -214,8 +218,6 @@ public class Cards_GameLogic : MonoBehaviour
     /// </summary>
     private int GetCards(System.Collections.Generic.List<Card>[] _destinationCards, Vector2[] _destinationSlots)
     {
-        int score = 0;
-
         // The pool.
         for (int i = 0; i < this.inPool; i++)
             if (this.poolCards[i].suit < 0)
@@ -237,10 +239,19 @@ public class Cards_GameLogic : MonoBehaviour
                 this.poolCards[i] = null;
             }
 
-        // Count score.
-        for (int i = 0; i < _destinationCards.Length; i++)
-            if (_destinationCards[i].Count > 0)
-                score += _destinationCards[i][0].nominal;
+        return CountScore(_destinationCards);
+    }
+
+    /// <summary>
+    /// A side's score: the sum of each suit's top card.
+    /// </summary>
+    public virtual int CountScore(System.Collections.Generic.List<Card>[] _cards)
+    {
+        int score = 0;
+
+        for (int i = 0; i < _cards.Length; i++)
+            if (_cards[i].Count > 0)
+                score += _cards[i][0].nominal;
         return score;
     }
 
@@ -253,8 +264,9 @@ public class Cards_GameLogic : MonoBehaviour
 
     public virtual void CheckSpecial()
     {
-        // Requires inPool at least 1; it reads the newest pool card.
-        if (this.poolCards[this.inPool - 1].suit < 0)
+        // Requires inPool at least 1; it reads the newest pool card, which is gone when a card lands
+        // after Fail emptied the pool.
+        if (this.poolCards[this.inPool - 1] != null && this.poolCards[this.inPool - 1].suit < 0)
         {
             this.gameEvent = GameEvent.SpecialCard;
 
