@@ -452,9 +452,9 @@ public class Cards_GameLogic : MonoBehaviour
 
     private void HideMinorCards(Card _card)
     {
-        // Runs after the turn passes, so it handles the side opposite playerTurn: the previous
-        // taker.
-        if (!this.playerTurn)
+        // Tidies the pile that holds the card that landed; the turn may pass before or after it
+        // lands, or not at all when the take ends the round.
+        if (this.playerCards[_card.suit].Contains(_card))
         {
             for (int i = 0; i < this.playerCards[_card.suit].Count; i++)
                 this.playerCards[_card.suit][i].@object.gameObject.SetActive(false);

@@ -180,6 +180,21 @@ public class GameTests
     }
 
     [Fact]
+    public void LastTakeOfTheMatchHidesTheTakersMinorCards()
+    {
+        var scene = Launch(1, true, 1, 1, 0, 5);
+        scene.Execute("wait 1");
+        Give(scene.game.playerCards, scene.game.playerSlots, 0, 3);
+
+        // The deck's last card is taken at once; the round, and so the match, ends on that take.
+        scene.Execute("pull");
+        scene.Execute("wait 3");
+
+        Assert.Equal(GameEvent.GameOver, scene.game.gameEvent);
+        Assert.Equal(new[] { true, false }, scene.game.playerCards[0].Select(Shown));
+    }
+
+    [Fact]
     public void TotalsAreSavedOnQuitAndLoadedAtTheNextStartUnderTheirModesKeys()
     {
         var scene = Launch(1, false, 0, 1, 0, 5);
