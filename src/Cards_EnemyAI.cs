@@ -91,8 +91,8 @@ public class Cards_EnemyAI : MonoBehaviour
             this.specialyProcessed = -1;
 
             // Add some weight for non-crucial assets for the user.
-            // This ignores the very first card.
-            if (this.game.inPool > 0)
+            // This ignores the very first card, which the pool already holds.
+            if (this.game.inPool > 1)
                 this.poolWeigh += 1;
 
             // Check the card and if will be useful or not.

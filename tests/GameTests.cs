@@ -195,6 +195,21 @@ public class GameTests
     }
 
     [Fact]
+    public void AIDrawsAgainWhenItsFirstCardWeighsNoMoreThanItsRisk()
+    {
+        // Against the player's 8, with most of the deck left, the AI's risk is 8; a lone 8 weighs 8.
+        var scene = Launch(2, false, 0, 8, 0, 8);
+
+        scene.Execute("pull");
+        scene.Execute("take");
+        scene.Execute("wait 4");
+
+        Assert.Empty(scene.game.enemyCards[0]);
+        Assert.Equal(2, scene.game.releaseCards.Count);
+        Assert.True(scene.game.playerTurn);
+    }
+
+    [Fact]
     public void TotalsAreSavedOnQuitAndLoadedAtTheNextStartUnderTheirModesKeys()
     {
         var scene = Launch(1, false, 0, 1, 0, 5);
