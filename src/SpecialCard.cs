@@ -25,8 +25,8 @@ public class SpecialCard
         // pool has a free slot.
         bool possible = false;
         for (int i = 0; i < otherCards.Length; i++)
-            if (otherCards[i].Count > 0)
-                possible = _type == SpecialCardType.StealCard || this.game.inPool < this.game.poolCards.Length;
+            possible = possible || otherCards[i].Count > 0;
+        possible = possible && (_type == SpecialCardType.StealCard || this.game.inPool < this.game.poolCards.Length);
 
         // Waits for a pick; the game calls again every frame until one is made.
         if (possible && this.pickedSlot < 0)
