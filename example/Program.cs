@@ -44,6 +44,10 @@ public class Scene
         foreach (var card in _deck)
             this.game.startDeckScore += card.nominal;
         this.game.winTotalScore = _winTotalScore;
+        // A pulled card lands after the pull's event is reset (autoActionDelay / 2), which would
+        // clear a special card's event, and before the auto take or fail (autoActionDelay), which a
+        // moving card refuses or fights.
+        this.game.cardMovementTime = 0.45f;
 
         var adHolder = new GameObject("Ads");
         this.ads = adHolder.AddComponent<AdManager>();

@@ -68,8 +68,9 @@ public class Cards_GameLogic : MonoBehaviour
             // Assumes playerCards has at least playerSlots.Length lists already created.
             this.playerCards[i].Clear();
 
+            // Pool slots lie in a row beside the deck, a card's width apart.
             if (i < this.poolCards.Length)
-                this.poolSlots[i] = this.deck.rectTransform.position;
+                this.poolSlots[i] = new Vector2(this.deck.rectTransform.position.x + (i + 1) * this.deck.rectTransform.rect.width, this.deck.rectTransform.position.y);
         }
 
         for (int i = 0; i < this.enemySlots.Length; i++)

@@ -58,6 +58,9 @@ public class GameTests
         Give(scene.game.playerCards, scene.game.playerSlots, 1, 2);
 
         scene.Execute("pull");
+        // The pulled card lands in the pool's first slot, off the deck.
+        Assert.Equal(scene.game.poolSlots[0], (Vector2)scene.game.poolCards[0].@object.position);
+        Assert.NotEqual(scene.game.deck.rectTransform.position, scene.game.poolCards[0].@object.position);
         scene.Execute("take");
         scene.Execute("wait 1");
 
