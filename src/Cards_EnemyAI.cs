@@ -177,6 +177,9 @@ public class Cards_EnemyAI : MonoBehaviour
                 // below.
                 bestSuit = 0;
             }
+            else
+                // Below any qualifying suit's weight, so an empty or excluded suit is never chosen.
+                specialWeight[i] = int.MinValue;
         }
 
         if (bestSuit < 0)
