@@ -132,7 +132,7 @@ public class Cards_GameLogic : MonoBehaviour
 
             // If do not call any other event.
             if (this.gameEvent == GameEvent.PullCard)
-                ResetEvent((this.autoActionDelay / 2));
+                ResetEvent(this.autoActionDelay / 2);
         }
 
         if (this.gameEvent != GameEvent.Fail)
@@ -316,7 +316,7 @@ public class Cards_GameLogic : MonoBehaviour
             this.suitsInPool = 0;
 
 
-            RoundOver((this.autoActionDelay * 2));
+            RoundOver(this.autoActionDelay * 2);
         }
         else
             PassTurn();
